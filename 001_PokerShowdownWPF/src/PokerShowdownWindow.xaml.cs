@@ -1,0 +1,73 @@
+using PokerShowdown_BusinessLogic;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace PokerShowdown_WPF
+{
+    public partial class PokerShowdownWindow : Window
+    {
+        private ViewModel _vm;
+
+        public PokerShowdownWindow()
+        {
+            InitializeComponent();
+
+            // The view model is created by the XAML DataContext, so it exists only after
+            // InitializeComponent.
+            this._vm = this.DataContext as ViewModel;
+        }
+
+        private void OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Fires on a mouse-up in any cell of the statistics grid, so the first selected cell
+        /// stands for the row.
+        /// </summary>
+        private void OnMouseUp(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (cumulativeStatsDataGrid.SelectedCells.Count > 0)
+                {
+                    DataGridCellInfo dgCellInfo = cumulativeStatsDataGrid.SelectedCells[0];
+                    CumulativeStats cs = dgCellInfo.Item as CumulativeStats;
+                    // The totals row is not a real player and has no showdowns to list.
+                    if (cs != null && cs.PlayerName != "***TOTALS***")
+                        this._vm.DisplayShowdowns(cs);
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(String.Format("Exception: {0}\n", ex.Message));
+            }
+        }
+
+        private void OnMouseDoubleClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ViewModel vm = this.DataContext as ViewModel;
+
+                if (showdownDataGrid.SelectedCells.Count > 0)
+                {
+                    DataGridCellInfo dgCellInfo = showdownDataGrid.SelectedCells[0];
+                    Showdowns sd = dgCellInfo.Item as Showdowns;
+
+                    // The hand history is loaded before the window opens so that the new window
+                    // has data to show.
+                    vm.GetHandHistorySync(sd);
+                    HandHistoryWindow handHistoryWindow = new HandHistoryWindow() { Owner = this };
+                    handHistoryWindow.Show();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(String.Format("Exception: {0}\n", ex.Message));
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Security.Cryptography;
+using PokerEval;
+
+namespace PokerShowdown_BusinessLogic
+{
+    /// <summary>
+    /// Holds no state or behaviour yet.
+    /// </summary>
+    class PlayerStats
+    {
+        public PlayerStats()
+        {
+        }
+
+        ~PlayerStats()
+        {
+
+        }
+    }
+}
