@@ -28,6 +28,11 @@ namespace PokerShowdown_BusinessLogic
         protected string debug_timestamp = "2015/10/3 20:3:43";
 
         protected int j = 0;
+        /// <summary>
+        /// True on the second pass of a hand, when the model takes chips off and rates bets. The
+        /// first pass only collects seats, cards, board and pot.
+        /// </summary>
+        protected bool ParseMajor { get { return j == 1; } }
         protected int dummy_var = 0;
         protected bool append_summary = false;
         protected abstract void ProcessPlayerActions(Game current_game, MatchCollection Matches_RegExPlayerActions);

@@ -322,7 +322,7 @@ namespace PokerShowdown_BusinessLogic
 
                         // Preflop calls smaller than the big blind, such as a small blind
                         // completing, are tracked but not rated.
-                        if ((current_game.round > Round.preflop || (current_game.round == Round.preflop &&
+                        if ((current_game.round > GameRound.Preflop || (current_game.round == GameRound.Preflop &&
                             amount >= current_game.amt_bb)) && current_player.processable && amount != 0)
                         {
                             _model.EvaluateCall(current_game, amount, current_player);

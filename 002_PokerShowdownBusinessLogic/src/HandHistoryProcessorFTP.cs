@@ -214,7 +214,7 @@ namespace PokerShowdown_BusinessLogic
                         // Preflop, the "to" total also includes the blind this player already
                         // posted. For example, a big blind of 2 raising to 20 facing 4 to call
                         // bets 14.
-                        if(current_game.round == Round.preflop)
+                        if(current_game.round == GameRound.Preflop)
                         {
                             bet_amt -= current_player.amt_blind;
                         }
@@ -249,7 +249,7 @@ namespace PokerShowdown_BusinessLogic
 
                         _model.ProcessCall(current_game, amount, current_player);
 
-                        if ((current_game.round > Round.preflop || (current_game.round == Round.preflop &&
+                        if ((current_game.round > GameRound.Preflop || (current_game.round == GameRound.Preflop &&
                             amount >= current_game.amt_bb)) && current_player.processable && amount != 0)
                         {
                             _model.EvaluateCall(current_game, amount, current_player);

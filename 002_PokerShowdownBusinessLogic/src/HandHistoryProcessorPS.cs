@@ -92,9 +92,9 @@ namespace PokerShowdown_BusinessLogic
                         {
                             current_game.amt_ante = amt;
                         }
-                        // Amounts are passed to the model only while processing_successful is 1;
+                        // Amounts are passed to the model only while ParseMajor is true;
                         // the action is still parsed and can throw either way.
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             _model.ProcessCall(current_game, amt, player);
                         }
@@ -109,7 +109,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             throw new Exception("Error getting small blind amount");
                         }
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             _model.ProcessCall(current_game, amt, player);
                         }
@@ -123,7 +123,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             throw new Exception("Error getting big blind amount");
                         }
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             _model.ProcessCall(current_game, amt, player);
                         }
@@ -135,7 +135,7 @@ namespace PokerShowdown_BusinessLogic
                         break;
 
                     case "bets":
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             if (group[3].Success)
                             {
@@ -156,7 +156,7 @@ namespace PokerShowdown_BusinessLogic
                         break;
 
                     case "raises":
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             if (group[3].Success)
                             {
@@ -184,7 +184,7 @@ namespace PokerShowdown_BusinessLogic
                         break;
 
                     case "calls":
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             if (group[3].Success)
                             {
@@ -208,7 +208,7 @@ namespace PokerShowdown_BusinessLogic
                         break;
 
                     case "allin":
-                        if (processing_successful == 1)
+                        if (ParseMajor)
                         {
                             if (group[3].Success)
                             {

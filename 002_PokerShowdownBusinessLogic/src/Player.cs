@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using PokerEval;
+using PokerEvalStandard;
 
 namespace PokerShowdown_BusinessLogic
 {

@@ -1,5 +1,5 @@
 using System.Security.Cryptography;
-using PokerEval;
+using PokerEvalStandard;
 
 namespace PokerShowdown_BusinessLogic
 {
