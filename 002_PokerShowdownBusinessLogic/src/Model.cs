@@ -207,6 +207,7 @@ namespace PokerShowdown_BusinessLogic
                     Logger.getInstance().Log(buffer_string);
 
                     Task<ProcessingResults>[] tasks = new Task<ProcessingResults>[number_files];
+                    Task[] continuations = new Task[number_files];
 
                     for (int i = 0; i < number_files; i++)
                     {
@@ -220,7 +221,7 @@ namespace PokerShowdown_BusinessLogic
 
                         // Continuations run on pool threads. The lock serialises accumulation into
                         // the shared results and progress reporting.
-                        task.ContinueWith((atecedent) =>
+                        continuations[i] = task.ContinueWith((atecedent) =>
                         {
                             lock (lock_object)
                             {
@@ -249,9 +250,10 @@ namespace PokerShowdown_BusinessLogic
                         task.Start();
                     }
 
-                    // Database work starts only after every file task has finished, so the
-                    // accumulated lists are complete.
+                    // Database work starts only after every file task, and the continuation that
+                    // adds its results, has finished, so the accumulated lists are complete.
                     Task.WaitAll(tasks);
+                    Task.WaitAll(continuations);
 
                     msg = String.Format("All file processed, reading existing records from database\n");
                     Logger.getInstance().Log(msg);
@@ -987,14 +989,14 @@ namespace PokerShowdown_BusinessLogic
         public void ProcessCall(Game current_game, float call_amount, Player current_player)
         {
             // A call of at least the stack becomes an all-in for the whole stack. Only a smaller
-            // call that exceeds the outstanding bet is rejected.
+            // call that exceeds the outstanding bet by more than TOLERANCE is rejected.
             if (call_amount >= current_player._chip_count)
             {
                 call_amount = current_player._chip_count;
                 current_player.allin = 1;
             }
 
-            if (call_amount > current_player.bet_to_be_called &&
+            if (call_amount > current_player.bet_to_be_called + TOLERANCE &&
                 call_amount != current_player._chip_count)
             {
                 throw new Exception("Call amount inconsistent");
@@ -1003,8 +1005,10 @@ namespace PokerShowdown_BusinessLogic
             current_player._chip_count -= call_amount;
             current_player.bet_to_be_called -= call_amount;
 
-            if (current_player._chip_count == 0)
+            // Amounts are floats, so a stack emptied by several amounts may keep a few millionths.
+            if (Math.Abs(current_player._chip_count) < TOLERANCE)
             {
+                current_player._chip_count = 0;
                 current_player.allin = 1;
             }
 
@@ -1023,8 +1027,10 @@ namespace PokerShowdown_BusinessLogic
         {
             current_player._chip_count -= bet_amount;
 
-            if (current_player._chip_count == 0)
+            // Amounts are floats, so a stack emptied by several amounts may keep a few millionths.
+            if (Math.Abs(current_player._chip_count) < TOLERANCE)
             {
+                current_player._chip_count = 0;
                 current_player.allin = 1;
             }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using PokerShowdown_BusinessLogic;
+using PokerShowdown_Stubs;
 using Xunit;
 
 namespace PokerShowdown.Tests
@@ -39,7 +40,7 @@ namespace PokerShowdown.Tests
         [Fact]
         public void HeadsUpPreflopAcesAgainstKingsIsEvaluatedOverEveryBoard()
         {
-            Model model = new Model(null);
+            Model model = new Model(new InMemoryShowdownRepository());
             Game game = MakeGame("", "As Ac", "Kh Kd");
 
             model.EvaluatePlayerOdds(game);
@@ -55,7 +56,7 @@ namespace PokerShowdown.Tests
         [Fact]
         public void EachStreetCountsItsBoardsAndATieOnTheRiverSplitsThePot()
         {
-            Model model = new Model(null);
+            Model model = new Model(new InMemoryShowdownRepository());
             // Both players hold an ace-high straight once the river falls.
             Game game = MakeGame("Ah Ks Qs 2d Th", "Jc 3d", "Jd 4c");
 
@@ -76,7 +77,7 @@ namespace PokerShowdown.Tests
         [Fact]
         public void ThreeWayHandGoesToTheEvaluatorAndSharesTheWholePot()
         {
-            Model model = new Model(null);
+            Model model = new Model(new InMemoryShowdownRepository());
             Game game = MakeGame("", "Ah Ad", "Kh Kd", "Qh Qd");
 
             model.EvaluatePlayerOdds(game);
@@ -92,7 +93,7 @@ namespace PokerShowdown.Tests
         [Fact]
         public void LookupHitWithTheKeyInReversedOrderGivesEachPlayerHisOwnFigures()
         {
-            Model model = new Model(null);
+            Model model = new Model(new InMemoryShowdownRepository());
             // The table holds "Ah Ad Kh Kd"; here the kings are the first player.
             Game game = MakeGame("", "Kd Kh", "Ah Ad");
 
