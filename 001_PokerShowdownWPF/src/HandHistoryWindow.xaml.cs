@@ -15,7 +15,8 @@ namespace PokerShowdown_WPF
         /// </summary>
         public HandHistoryWindow()
         {
-            // Creates the read-only textBox1 declared in the XAML; only code can set its text.
+            // Creates the read-only textBox1 declared in the XAML, which shows the shared view
+            // model's HandHistory.
             InitializeComponent();
         }
     }

@@ -2,6 +2,7 @@ using PokerShowdown_BusinessLogic;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Threading;
 
 namespace PokerShowdown_WPF
@@ -14,9 +15,22 @@ namespace PokerShowdown_WPF
         {
             InitializeComponent();
 
-            // The view model is created by the XAML DataContext, so it exists only after
+            // The XAML sets DataContext to the shared "vm" resource, so it is set only after
             // InitializeComponent.
             this._vm = this.DataContext as ViewModel;
+        }
+
+        /// <summary>
+        /// A filter's selection is already bound to the view model; this runs the command that the
+        /// combo box holds in its Tag, so the statistics follow the new selection.
+        /// </summary>
+        private void OnFilterSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ICommand command = ((ComboBox)sender).Tag as ICommand;
+            if (command != null)
+            {
+                command.Execute(null);
+            }
         }
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)

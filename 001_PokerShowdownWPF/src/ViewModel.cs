@@ -293,7 +293,7 @@ namespace PokerShowdown_WPF
             PokerRooms.Add(string.Empty);
             PokerRooms.Add("PS");
             PokerRooms.Add("FTP");
-            PokerRooms.Add("ACR/BCP");
+            PokerRooms.Add("ACR_BCP");
             PokerRoomFilter = string.Empty;
 
             ViewModes = new List<ViewMode>();
@@ -321,7 +321,7 @@ namespace PokerShowdown_WPF
 
         private void InitializeDatabase(PS_Data_SQLServerCompactContext context)
         {
-            if (context.Database.Exists() && context.Database.CompatibleWithModel(throwIfNoHistory: false))
+            if (context.Database.Exists() && context.Database.CompatibleWithModel(throwIfNoMetadata: false))
             {
                 //The Configuration class contains the automatic migration settings.
                 DbMigrator dbMigrator = new DbMigrator(new global::PokerShowdown_WPF.Migrations.Configuration());
