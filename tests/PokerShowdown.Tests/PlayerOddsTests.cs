@@ -41,13 +41,13 @@ namespace PokerShowdown.Tests
         public void HeadsUpPreflopAcesAgainstKingsIsEvaluatedOverEveryBoard()
         {
             Model model = new Model(new InMemoryShowdownRepository());
-            Game game = MakeGame("", "As Ac", "Kh Kd");
+            Game game = MakeGame("", "As Ad", "Kc Ks");
 
             model.EvaluatePlayerOdds(game);
 
             Assert.Equal(1, model.cache_misses);
-            Assert.Equal(81.06f, Round(game, 0, GameRound.Preflop)._expected_win_percentage, 2);
-            Assert.Equal(18.55f, Round(game, 1, GameRound.Preflop)._expected_win_percentage, 2);
+            Assert.Equal(81.715f, Round(game, 0, GameRound.Preflop)._expected_win_percentage, 3);
+            Assert.Equal(17.823f, Round(game, 1, GameRound.Preflop)._expected_win_percentage, 3);
             Assert.Equal(100f, Round(game, 0, GameRound.Preflop)._expected_equity + Round(game, 1, GameRound.Preflop)._expected_equity, 3);
             Assert.Equal(HEADS_UP_PREFLOP_BOARDS, Round(game, 0, GameRound.Preflop)._boards_evaluated);
             Assert.Equal(1, Round(game, 0, GameRound.Preflop).favorite);
