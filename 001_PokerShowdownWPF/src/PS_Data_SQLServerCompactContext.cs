@@ -1,5 +1,4 @@
 using System.Data.Entity;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 using PokerShowdown_BusinessLogic;
