@@ -530,6 +530,7 @@ namespace PokerShowdown_WPF
                 if (watch_folders.DialogResult == true)
                 {
                     // write the file out - need to create the file if it doesn't exist
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(app_settings_path));
                     using (StreamWriter outputFile = new StreamWriter(app_settings_path))
                     {
                         if (this.WatchFolders.Count == 0)
