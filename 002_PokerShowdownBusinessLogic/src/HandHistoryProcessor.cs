@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -46,7 +47,7 @@ namespace PokerShowdown_BusinessLogic
 
         /// <summary>
         /// Only the first line is tested, and it counts if any header pattern matches it. An empty
-        /// file gives a null line, which the regex rejects with an exception.
+        /// file gives a null line, which is no hand history.
         /// </summary>
         public bool isHandHistory(string file)
         {
@@ -56,7 +57,7 @@ namespace PokerShowdown_BusinessLogic
                 string line = reader.ReadLine();
                 foreach (Regex re in RegExHeaders)
                 {
-                    if (re.Matches(line).Count > 0)
+                    if (line != null && re.Matches(line).Count > 0)
                     {
                         ret = true;
                     }
@@ -75,7 +76,7 @@ namespace PokerShowdown_BusinessLogic
             string line = new StreamReader(stream).ReadLine();
             foreach (Regex re in RegExHeaders)
             {
-                if (re.Matches(line).Count > 0)
+                if (line != null && re.Matches(line).Count > 0)
                 {
                     ret = true;
                 }
@@ -177,7 +178,7 @@ namespace PokerShowdown_BusinessLogic
                 {
                     if (groups[4].Success && !String.IsNullOrEmpty(groups[4].Value))
                     {
-                        current_game.amt_bb = Convert.ToSingle(groups[4].Value);
+                        current_game.amt_bb = Convert.ToSingle(groups[4].Value, CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -251,7 +252,7 @@ namespace PokerShowdown_BusinessLogic
             {
                 seat_num = Convert.ToInt32(groups[1].Value);
                 player = groups[2].Value;
-                amt_chips = Convert.ToSingle(removeComma(groups[3].Value));
+                amt_chips = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
             }
             else
             {
@@ -279,6 +280,12 @@ namespace PokerShowdown_BusinessLogic
             if (j == 1)
             {
                 _model.EvaluateBadBeat(current_game);
+            }
+
+            // Each street starts a new round of bets.
+            foreach (KeyValuePair<string, Player> entry in current_game.players)
+            {
+                entry.Value.amt_in_round = 0;
             }
 
             if (groups.Count >= 2)
@@ -363,7 +370,7 @@ namespace PokerShowdown_BusinessLogic
                 // zero leaves won_game as it was.
                 if (groups[4].Success && !String.IsNullOrEmpty(groups[4].Value))
                 {
-                    p.amount_collected = Convert.ToSingle(removeComma(groups[4].Value));
+                    p.amount_collected = Convert.ToSingle(removeComma(groups[4].Value), CultureInfo.InvariantCulture);
                     if (p.amount_collected != 0)
                     {
                         p.won_game = 1;
@@ -404,7 +411,7 @@ namespace PokerShowdown_BusinessLogic
             GroupCollection groups = Matches_RegExPot[0].Groups;
             if (groups[1].Success)
             {
-                current_game.amt_pot = Convert.ToSingle(removeComma(groups[1].Value));
+                current_game.amt_pot = Convert.ToSingle(removeComma(groups[1].Value), CultureInfo.InvariantCulture);
                 // The pot line comes at the end of the hand, so the player count taken here
                 // reflects who is still in at the end. On pass 0 it is overwritten by
                 // CountNumberAtShowdown.
@@ -462,7 +469,7 @@ namespace PokerShowdown_BusinessLogic
                     // the same player replaces amount_collected rather than adding to it.
                     if (groups[2].Success && !String.IsNullOrEmpty(groups[2].Value))
                     {
-                        p.amount_collected = Convert.ToSingle(removeComma(groups[2].Value));
+                        p.amount_collected = Convert.ToSingle(removeComma(groups[2].Value), CultureInfo.InvariantCulture);
                         if (p.amount_collected != 0)
                         {
                             p.won_game = 1;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -91,7 +92,7 @@ namespace PokerShowdown_BusinessLogic
                 {
                     if (!string.IsNullOrEmpty(groups[3].Value))
                     {
-                        current_game.amt_bb = Convert.ToSingle(groups[3].Value);
+                        current_game.amt_bb = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -103,7 +104,7 @@ namespace PokerShowdown_BusinessLogic
                 {
                     if (!string.IsNullOrEmpty(groups[2].Value))
                     {
-                        current_game.amt_sb = Convert.ToSingle(groups[2].Value);
+                        current_game.amt_sb = Convert.ToSingle(groups[2].Value, CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -130,9 +131,9 @@ namespace PokerShowdown_BusinessLogic
 
             if (groups.Count >= 2)
             {
-                // This parses without the "ET" stripping done for the start time, so an end line
-                // that carries the suffix would throw here.
-                current_game.timestamp_end = DateTime.Parse(groups[1].Value);
+                // The "ET" suffix is removed as for the start time, since DateTime.Parse would
+                // reject it.
+                current_game.timestamp_end = DateTime.Parse(groups[1].Value.Replace("ET", string.Empty));
             }
             else
             {
@@ -170,7 +171,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -193,7 +194,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -218,7 +219,7 @@ namespace PokerShowdown_BusinessLogic
                     case "has big blind":
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -251,7 +252,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -276,7 +277,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -311,7 +312,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -342,7 +343,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(groups[3].Value);
+                            amount = Convert.ToSingle(groups[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -441,7 +442,7 @@ namespace PokerShowdown_BusinessLogic
 
                 if (groups[2].Success && !string.IsNullOrEmpty(groups[2].Value))
                 {
-                    current_player.amount_collected = Convert.ToSingle(groups[2].Value);
+                    current_player.amount_collected = Convert.ToSingle(groups[2].Value, CultureInfo.InvariantCulture);
                 }
             }
             else

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -82,7 +83,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -103,7 +104,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -131,7 +132,7 @@ namespace PokerShowdown_BusinessLogic
                     case "posts the big blind of":
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -167,7 +168,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -175,6 +176,7 @@ namespace PokerShowdown_BusinessLogic
                         }
 
                         _model.ProcessBet(current_game, amount, current_player);
+                        current_player.amt_in_round += amount;
 
                         if (!current_player.processable || amount == 0)
                         {
@@ -199,17 +201,18 @@ namespace PokerShowdown_BusinessLogic
                         // groups, so this throws only through Convert on an empty value.
                         if (groups.Count >= 6)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[5].Value));
+                            amount = Convert.ToSingle(removeComma(groups[5].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
                             throw (new Exception("Error getting raise amount"));
                         }
 
-                        // The bet is the "to" total minus what was already owed. So with 4 to call
-                        // and "to 20", the bet is 16.
+                        // The bet is the "to" total minus what was already owed and what the player
+                        // already bet or called this round. So with 4 to call and "to 20", the bet
+                        // is 16, or 14 after an earlier bet of 2.
                         float call_amount = (float)current_player.bet_to_be_called;
-                        float bet_amt = amount - call_amount;
+                        float bet_amt = amount - call_amount - current_player.amt_in_round;
 
                         // Preflop, the "to" total also includes the blind this player already
                         // posted. For example, a big blind of 2 raising to 20 facing 4 to call
@@ -221,6 +224,7 @@ namespace PokerShowdown_BusinessLogic
 
                         _model.ProcessCall(current_game, (float)call_amount, current_player);
                         _model.ProcessBet(current_game, bet_amt, current_player);
+                        current_player.amt_in_round += call_amount + bet_amt;
 
                         if (!current_player.processable || amount == 0)
                         {
@@ -240,7 +244,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -248,6 +252,7 @@ namespace PokerShowdown_BusinessLogic
                         }
 
                         _model.ProcessCall(current_game, amount, current_player);
+                        current_player.amt_in_round += amount;
 
                         if ((current_game.round > GameRound.Preflop || (current_game.round == GameRound.Preflop &&
                             amount >= current_game.amt_bb)) && current_player.processable && amount != 0)
@@ -269,7 +274,7 @@ namespace PokerShowdown_BusinessLogic
 
                         if (groups.Count >= 4)
                         {
-                            amount = Convert.ToSingle(removeComma(groups[3].Value));
+                            amount = Convert.ToSingle(removeComma(groups[3].Value), CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -311,6 +316,7 @@ namespace PokerShowdown_BusinessLogic
                         }
 
                         current_player.allin = 1;
+                        current_player.amt_in_round += amount;
 
                         // After the all-in, the model's stack tracking must reach exactly zero or
                         // the hand is rejected.
@@ -321,12 +327,13 @@ namespace PokerShowdown_BusinessLogic
 
                         break;
                     case "received card:":
-                        // A "10" rank becomes "T", and a duplicate card line is ignored. Unlike
-                        // the ACR parser, the fold flag is not reset here.
-                        if (!string.IsNullOrEmpty(groups[3].Value))
+                        // The card is in the bracket group 6. A "10" rank becomes "T", and a
+                        // duplicate card line is ignored. Unlike the ACR parser, the fold flag is
+                        // not reset here.
+                        if (!string.IsNullOrEmpty(groups[6].Value))
                         {
-                            if (!current_game.players[player_name].hole_cards.Contains(groups[3].Value.Replace("10", "T")))
-                                current_game.players[player_name].hole_cards.Add(groups[3].Value.Replace("10", "T"));
+                            if (!current_game.players[player_name].hole_cards.Contains(groups[6].Value.Replace("10", "T")))
+                                current_game.players[player_name].hole_cards.Add(groups[6].Value.Replace("10", "T"));
                         }
                         break;
                     case "received a card.":

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -80,7 +81,7 @@ namespace PokerShowdown_BusinessLogic
                     case "posts the ante":
                         if (group[3].Success)
                         {
-                            amt = Convert.ToSingle(group[3].Value);
+                            amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -103,7 +104,7 @@ namespace PokerShowdown_BusinessLogic
                     case "posts small blind":
                         if (group[3].Success)
                         {
-                            amt = Convert.ToSingle(group[3].Value);
+                            amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -117,7 +118,7 @@ namespace PokerShowdown_BusinessLogic
                     case "posts big blind":
                         if (group[3].Success)
                         {
-                            amt = Convert.ToSingle(group[3].Value);
+                            amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -139,7 +140,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             if (group[3].Success)
                             {
-                                amt = Convert.ToSingle(group[3].Value);
+                                amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -160,7 +161,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             if (group[3].Success)
                             {
-                                amt = Convert.ToSingle(group[3].Value);
+                                amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -188,7 +189,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             if (group[3].Success)
                             {
-                                amt = Convert.ToSingle(group[3].Value);
+                                amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -212,7 +213,7 @@ namespace PokerShowdown_BusinessLogic
                         {
                             if (group[3].Success)
                             {
-                                amt = Convert.ToSingle(group[3].Value);
+                                amt = Convert.ToSingle(group[3].Value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -268,11 +269,12 @@ namespace PokerShowdown_BusinessLogic
                         break;
 
                     case "received card:":
-                        // "10" is rewritten to "T" before the duplicate check and the add, so both
-                        // use the same card form and a card already held is not added again.
-                        if (group[3].Success  && (!string.IsNullOrEmpty(group[3].Value) && !(current_game.players[name].hole_cards.Contains(group[3].Value.Replace("10", "T")))))
+                        // The card is in the bracket group 6. "10" is rewritten to "T" before the
+                        // duplicate check and the add, so both use the same card form and a card
+                        // already held is not added again.
+                        if (group[6].Success  && (!string.IsNullOrEmpty(group[6].Value) && !(current_game.players[name].hole_cards.Contains(group[6].Value.Replace("10", "T")))))
                         {
-                                current_game.players[name].hole_cards.Add(group[3].Value.Replace("10", "T"));
+                                current_game.players[name].hole_cards.Add(group[6].Value.Replace("10", "T"));
                         }
 
                         break;

@@ -14,11 +14,10 @@ namespace PokerShowdown_BusinessLogic
         private bool _disposed;
         private static bool disabled = false;
         /// <summary>
-        /// The file name holds the time of first use, with a 12-hour hour field, so two starts
-        /// within one second, or at the same clock time twelve hours apart, give the same name, and
-        /// the later run overwrites the earlier file.
+        /// The file name holds the time of first use, with a 24-hour hour field, so only two starts
+        /// within one second give the same name, and the later run overwrites the earlier file.
         /// </summary>
-        public static String logfile_path = @"C:\Windows\Temp\logs\" + String.Format("ps_log_{0:yyyy_MM_dd_hh_mm_ss}.txt", DateTime.Now);
+        public static String logfile_path = @"C:\Windows\Temp\logs\" + String.Format("ps_log_{0:yyyy_MM_dd_HH_mm_ss}.txt", DateTime.Now);
         
         static Logger()
         {
@@ -88,11 +87,13 @@ namespace PokerShowdown_BusinessLogic
         // Clean up depending on if we are disposing or destructing
         protected virtual void Dispose(bool disposing)
         {
-            // Closing the shared writer ends logging for every instance, yet disabled stays false,
-            // so a later Log call writes to a closed writer.
-            if (!_disposed && sw_sync != null)
+            // Only the singleton closes the shared writer, since any other instance shares it.
+            // Closing it ends logging for every instance, so disabled is set and a later Log call
+            // does nothing.
+            if (!_disposed && sw_sync != null && this == _instance)
             {
                 sw_sync.Close();
+                disabled = true;
                 
                 if (disposing)
                 {

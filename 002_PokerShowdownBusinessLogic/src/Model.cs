@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using System.Reflection;
@@ -87,7 +88,7 @@ namespace PokerShowdown_BusinessLogic
 
         private readonly float[] m_confidenceLookup = new float[]
         {
-            0.5f, 0.4602f, 0.4207f, 0.3821f, 0.3446f, 0.3085f, 0.2743f, 0.242f, 0.2199f, 0.1841f,
+            0.5f, 0.4602f, 0.4207f, 0.3821f, 0.3446f, 0.3085f, 0.2743f, 0.242f, 0.2119f, 0.1841f,
             0.1587f, 0.1357f, 0.1151f, 0.0968f, 0.0808f, 0.0668f, 0.0548f, 0.0446f, 0.0359f, 0.0287f,
             0.0228f, 0.0179f, 0.0139f, 0.0107f, 0.0082f, 0.0062f, 0.0047f, 0.0035f, 0.0026f, 0.0019f,
             0.0013f, 0.001f, 0.0007f, 0.0005f, 0.0003f
@@ -198,7 +199,7 @@ namespace PokerShowdown_BusinessLogic
                     int previous_percentage_complete = 0;
 
                     var last_file = new DirectoryInfo(directory)
-                                    .GetFiles()
+                                    .GetFiles("*.txt", rescan == true ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
                                     .OrderBy(f => f.LastWriteTime)
                                     .ToList()
                                     .Last().Name;
@@ -365,9 +366,7 @@ namespace PokerShowdown_BusinessLogic
                 stopWatch.Stop();
                 TimeSpan ts = stopWatch.Elapsed;
                 results_current_directory.processing_time = ts;
-                // Only the minutes and seconds parts are used, so runs under one second divide by
-                // zero and runs over an hour lose the hours.
-                results_current_directory.games_per_second = results_current_directory.total_number_games / ((float)ts.Minutes * 60f + (float)ts.Seconds);
+                results_current_directory.games_per_second = results_current_directory.total_number_games / (float)ts.TotalSeconds;
                 results_current_directory.cache_hits = cache_hits;
                 results_current_directory.cache_misses = cache_misses;
                 // With no lookups the hit percentage is 0/0, which gives NaN.
@@ -423,12 +422,16 @@ namespace PokerShowdown_BusinessLogic
                         error_string = String.Format("Processing File: {0}\n", file);
                         Logger.getInstance().Log(error_string);
 
-                        ProcessFile(file);
+                        tasks[i] = Task.Run(() => ProcessFile(file));
                     }
 
                     try
                     {
                         Task.WaitAll(tasks);
+                        foreach (Task<ProcessingResults> task in tasks)
+                        {
+                            total_results.AccumulateResults(task.Result);
+                        }
                     }
                     catch (AggregateException ex)
                     {
@@ -443,7 +446,7 @@ namespace PokerShowdown_BusinessLogic
                 stopWatch.Stop();
                 TimeSpan ts = stopWatch.Elapsed;
                 total_results.processing_time = ts;
-                total_results.games_per_second = total_results.total_number_games / ((float)ts.Minutes * 60f + (float)ts.Seconds);
+                total_results.games_per_second = total_results.total_number_games / (float)ts.TotalSeconds;
                 total_results.cache_hits = cache_hits;
                 total_results.cache_misses = cache_misses;
                 total_results.cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + (float)cache_misses);
@@ -1818,10 +1821,15 @@ namespace PokerShowdown_BusinessLogic
         {
             bool result = false;
 
-            if (isStraight(hole_cards, board) &&
-                isFlush(hole_cards, board))
+            // The straight must be made of cards of one suit, so each suit's cards are checked
+            // on their own.
+            foreach (string suit in new string[] { "h", "d", "c", "s" })
             {
-                result = true;
+                if (isStraight(hole_cards.Where(c => !String.IsNullOrEmpty(c) && c.EndsWith(suit)).ToList(),
+                    board.Where(c => !String.IsNullOrEmpty(c) && c.EndsWith(suit)).ToList()))
+                {
+                    result = true;
+                }
             }
 
             return result;
@@ -1877,7 +1885,6 @@ namespace PokerShowdown_BusinessLogic
                 {
                     // The checks run from weakest to strongest and each match overwrites the
                     // previous one, so hand_rank ends as the strongest category found.
-                    // isStraightFlush only needs a straight and a flush, not the same five cards.
                     if (isPocketPair(player.hole_cards))
                     {
                         player.rounds[(int)current_game.round].hand_rank = 1;
@@ -2180,10 +2187,10 @@ namespace PokerShowdown_BusinessLogic
                         if (tokens.Length >= 5)
                         {
                             ProbabilitiesHU probabilities = new ProbabilitiesHU();
-                            probabilities.ex_wp_p1 = Convert.ToSingle(tokens[1]);
-                            probabilities.ex_eq_p1 = Convert.ToSingle(tokens[2]);
-                            probabilities.ex_wp_p2 = Convert.ToSingle(tokens[3]);
-                            probabilities.ex_eq_p2 = Convert.ToSingle(tokens[4]);
+                            probabilities.ex_wp_p1 = Convert.ToSingle(tokens[1], CultureInfo.InvariantCulture);
+                            probabilities.ex_eq_p1 = Convert.ToSingle(tokens[2], CultureInfo.InvariantCulture);
+                            probabilities.ex_wp_p2 = Convert.ToSingle(tokens[3], CultureInfo.InvariantCulture);
+                            probabilities.ex_eq_p2 = Convert.ToSingle(tokens[4], CultureInfo.InvariantCulture);
                             prob_lookup[key] = probabilities;
                         }
                     }
@@ -2263,7 +2270,7 @@ namespace PokerShowdown_BusinessLogic
                     if (prob_lookup.TryGetValue(keys[k], out probabilities))
                     {
                         found = true;
-                        cache_hits++;
+                        System.Threading.Interlocked.Increment(ref cache_hits);
 
                         // Keys 0 to 3 list the first player first, so the stored p1 figures belong
                         // to that player; keys 4 to 7 list the second player first, so p1 and p2
@@ -2279,7 +2286,7 @@ namespace PokerShowdown_BusinessLogic
 
                 if (!found)
                 {
-                    cache_misses++;
+                    System.Threading.Interlocked.Increment(ref cache_misses);
                     // No stored entry matched any ordering, so the evaluator computes the odds
                     // from the first key, which lists the first processable player first, in the
                     // same order the results are written back.

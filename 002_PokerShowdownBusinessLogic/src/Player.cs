@@ -32,6 +32,8 @@ namespace PokerShowdown_BusinessLogic
         public int _seat;
         public float amt_before;
         public float amt_blind;
+        // Bets, calls and raises of the current round, blinds and antes left out.
+        public float amt_in_round;
         public float amt_ante;
         public int won_game;
         public int is_this_me;
@@ -112,6 +114,7 @@ namespace PokerShowdown_BusinessLogic
             _seat = 0;
             amt_before = 0;
             amt_blind = 0;
+            amt_in_round = 0;
             amt_ante = 0;
             won_game = 0;
             is_this_me = 0;

@@ -57,8 +57,8 @@ namespace PokerShowdown_BusinessLogic
 
         /// <summary>
         /// Folds another run's results into this one. Counts and the elapsed time are added
-        /// together, and exceptions, showdowns and hand histories are appended after the existing
-        /// entries.
+        /// together, the rates are worked out again from the totals, and exceptions, showdowns and
+        /// hand histories are appended after the existing entries.
         /// </summary>
         public void AccumulateResults(ProcessingResults rhs)
         {
@@ -74,11 +74,10 @@ namespace PokerShowdown_BusinessLogic
             duplicate_games += rhs.duplicate_games;
             cache_hits += rhs.cache_hits;
             cache_misses += rhs.cache_misses;
-            // Ratios are added the same way as the counts.
-            cache_hit_percentage += rhs.cache_hit_percentage;
+            cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + (float)cache_misses);
             number_games_processed += rhs.number_games_processed;
             total_number_games += rhs.total_number_games;
-            games_per_second += rhs.games_per_second;
+            games_per_second = total_number_games / (float)processing_time.TotalSeconds;
             number_files_processed += rhs.number_files_processed;
             number_files_moved += rhs.number_files_moved;
             this.Showdowns.AddRange(rhs.Showdowns);
@@ -90,10 +89,10 @@ namespace PokerShowdown_BusinessLogic
         /// </summary>
         public override string ToString()
         {
-            // Only the Minutes and Seconds parts of the TimeSpan are printed, each padded to two
-            // digits. For example, 2 minutes 7 seconds prints as "02 minutes, 07 seconds".
+            // The whole minutes, hours included, and the Seconds part are printed, each padded to
+            // two digits. For example, 1 hour 2 minutes 7 seconds prints as "62 minutes, 07 seconds".
             string results = string.Format("Processing Time: {0:00} minutes, {1:00} seconds, for {2} games ({3} games/sec)\n",
-                processing_time.Minutes, processing_time.Seconds, total_number_games, games_per_second);
+                (int)processing_time.TotalMinutes, processing_time.Seconds, total_number_games, games_per_second);
             results += string.Format("Number Files Processed: {0}\n", number_files_processed);
             results += string.Format("Number Files Moved: {0}\n", number_files_moved);
             results += string.Format("Number Showdowns Found {0}\n", number_showdowns_found);

@@ -58,9 +58,10 @@ namespace PokerShowdown_BusinessLogic
         // This allows us to combine different sites and game ids into a single dictionary
         public string GetKey()
         {
-            // Site, game id and player name are joined with no separator. For example, site "A",
-            // game 42 and player "bob" give "A42bob".
-            return string.Format("{0}{1}{2}", this.Site, this.GameId.ToString(), this.PlayerName);
+            // Site, game id and player name are joined with a "|" between them, so a name that
+            // starts with digits cannot run into the game id. For example, site "A", game 42 and
+            // player "bob" give "A|42|bob".
+            return string.Format("{0}|{1}|{2}", this.Site, this.GameId.ToString(), this.PlayerName);
         }
 
         /// <summary>

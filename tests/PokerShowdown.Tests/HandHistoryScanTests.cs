@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using PokerShowdown_BusinessLogic;
@@ -93,7 +94,8 @@ namespace PokerShowdown.Tests
 
             ProcessingResults results = Scan(model, "ACR");
 
-            // Hand 4 is the stack of 1 that calls 0.15 and then goes all in for 0.80.
+            // Hand 4 is the stack of 1 that calls 0.15 and then goes all in for 0.80; its start and
+            // end lines carry the "ET" suffix.
             Assert.Equal(4, results.total_number_games);
             AssertStoredGames(repo, results, 880000001, 880000002, 880000004);
             AssertBadBeat(repo, 880000001, "Hero", "Ben");
@@ -102,6 +104,80 @@ namespace PokerShowdown.Tests
             Assert.Equal(81.715f, Row(repo, 880000001, "Hero").ExWp, 3);
             Assert.Equal(1, Row(repo, 880000002, "Hero").Nm);
             Assert.Equal(1, Row(repo, 880000004, "Ana").Won);
+        }
+
+        [Fact]
+        public void HoleCardsOnReceivedCardLinesAndAReRaiseAfterABetAreRead()
+        {
+            InMemoryShowdownRepository repo = new InMemoryShowdownRepository();
+            Model model = new Model(repo);
+
+            ProcessingResults results = Scan(model, "ReceivedCards");
+
+            // Hero's cards are only on "received card:" lines, and Hero mucks at showdown.
+            Assert.Empty(results.exceptions);
+            Assert.Equal("JhJd", Row(repo, 33000000004, "Hero").HoleCards);
+            Assert.Equal("KdKs", Row(repo, 250000000005, "Hero").HoleCards);
+            // Hero bets 0.20 on the flop and raises to 1.80, putting in 1.60 more, so the pot of
+            // the bad beat is 7.85, or 78.5 big blinds.
+            Assert.Equal(78.5f, Row(repo, 33000000004, "Hero").BbCw, 2);
+        }
+
+        [Fact]
+        public void AmountsAreReadTheSameUnderACultureWithADecimalComma()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                InMemoryShowdownRepository repo = new InMemoryShowdownRepository();
+                ProcessingResults results = Scan(new Model(repo), "PokerStars");
+
+                AssertStoredGames(repo, results, 250000000001, 250000000002, 250000000004);
+                Assert.Equal(200.5f, Row(repo, 250000000001, "Hero").BbCw, 2);
+                Assert.Equal(81.06f, Row(repo, 250000000001, "Hero").ExWp, 2);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void RescanningAFolderReadsTheHandHistoriesOfItsSubfolders()
+        {
+            Model model = new Model(new InMemoryShowdownRepository());
+
+            // The sample folder holds no file itself, only the site folders.
+            ProcessingResults results = model.ProcessDirectoryAsync(Path.Combine(AppContext.BaseDirectory, "HandHistories"), true).Result;
+
+            Assert.Equal(5, results.number_files_processed);
+            Assert.Equal(10, results.number_showdowns_found);
+        }
+
+        [Fact]
+        public void ProcessFilesAsyncGathersTheResultsOfEveryFile()
+        {
+            Model model = new Model(new InMemoryShowdownRepository());
+            ProcessingResults results = new ProcessingResults();
+
+            model.ProcessFilesAsync(Directory.GetFiles(Folder("ReceivedCards")).ToList(), results);
+
+            Assert.Equal(2, results.number_files_processed);
+            Assert.Equal(2, results.number_showdowns_found);
+            Assert.Equal(4, results.Showdowns.Count);
+        }
+
+        [Fact]
+        public void MergedResultsWorkOutTheRateFromTheTotals()
+        {
+            ProcessingResults total = new ProcessingResults();
+            for (int i = 0; i < 2; i++)
+            {
+                total.AccumulateResults(new ProcessingResults { total_number_games = 30, processing_time = TimeSpan.FromSeconds(10), games_per_second = 3 });
+            }
+
+            Assert.Equal(3, total.games_per_second);
         }
 
         [Fact]
