@@ -56,7 +56,7 @@ namespace PokerShowdown_WPF
             }
             catch (Exception ex)
             {
-                throw new Exception(String.Format("Exception: {0}\n", ex.Message));
+                MessageBox.Show(String.Format("Exception: {0}\n", ex.Message));
             }
         }
 

@@ -586,9 +586,9 @@ namespace PokerShowdown_WPF
                     }
                 }
 
-                // multiply by 60 to convert minutes to seconds
+                // the whole processing time in seconds, hours and fractions included
                 results_all_directories.games_per_second = results_all_directories.total_number_games / 
-                    (results_all_directories.processing_time.Minutes*60.0f + results_all_directories.processing_time.Seconds);
+                    (float)results_all_directories.processing_time.TotalSeconds;
                 
                 var message = $"Processing Results:\n{results_all_directories.ToString()}";
 
@@ -597,7 +597,7 @@ namespace PokerShowdown_WPF
                 MessageBox.Show(message);
                 
                 // now refresh the table
-                CalculateCumulativeStats();
+                await CalculateCumulativeStats();
                 UpdatePlayerList();
             }
             catch (Exception e)
@@ -696,9 +696,10 @@ namespace PokerShowdown_WPF
 
             List<CumulativeStats> player_stats;
 
-            player_stats = new List<CumulativeStats>();
+            // the rows shown now, less the totals row that is worked out again below
+            player_stats = CumulativeStats.Where(x => x.PlayerName != "***TOTALS***").ToList();
 
-            List<Showdowns> my_showdowns = new List<Showdowns>();
+            List<Showdowns> my_showdowns = Showdowns?.ToList() ?? new List<Showdowns>();
 
             if (stat_item != null)
             {
@@ -707,6 +708,7 @@ namespace PokerShowdown_WPF
                 string selected_timestamp = stat_item.Timestamp ?? string.Empty;
 
                 DisplayShowdowns(selected_player_name, selected_site, selected_timestamp);
+                my_showdowns = Showdowns.ToList();
             }
 
             if (JustMyShowdowns.Value)
@@ -940,12 +942,17 @@ namespace PokerShowdown_WPF
         }
 
         // need to dynamically calculate stats when key options are changed like exclude split pot.
-        private void OptionChangedFunc(object parameter)
+        private async void OptionChangedFunc(object parameter)
         {
             try
             {
                 // set options, 
-                var options = new CumulativeStatsOptions();
+                var options = new CumulativeStatsOptions
+                {
+                    exclude_mucked_cards = ExcludeMucked ?? false,
+                    exclude_split_pot = ExcludeSplitPot ?? false,
+                    exclude_more_flop_players_than_showdown = ExcludeNumberAtShowdownLessThanAtFlop ?? false
+                };
 
                 foreach (KeyValuePair<string, Showdowns> showdown in _model.getShowdownDictionary())
                 {
@@ -953,7 +960,7 @@ namespace PokerShowdown_WPF
                 }
 
                 // then recalculate stats
-                CalculateCumulativeStats();
+                await CalculateCumulativeStats();
             }
             catch (Exception e)
             {
@@ -963,11 +970,11 @@ namespace PokerShowdown_WPF
             }
         }
 
-        private void CalculateStatsFunc(object parameter)
+        private async void CalculateStatsFunc(object parameter)
         {
             try
             {
-                var statsTask = CalculateCumulativeStats();
+                await CalculateCumulativeStats();
             }
             catch (Exception e)
             {

@@ -13,17 +13,19 @@ namespace PokerShowdown_WPF
         /// </summary>
         public WatchFolder()
         {
-            FolderBrowserDialog folderBrowserDlg = new FolderBrowserDialog();
-            if (folderBrowserDlg.ShowDialog() == DialogResult.OK)
+            using (FolderBrowserDialog folderBrowserDlg = new FolderBrowserDialog())
             {
-                string dir = folderBrowserDlg.SelectedPath;
+                if (folderBrowserDlg.ShowDialog() == DialogResult.OK)
+                {
+                    string dir = folderBrowserDlg.SelectedPath;
 
-                this.Info = new WatchFolderInfo(dir, true, false);
+                    this.Info = new WatchFolderInfo(dir, true, false);
 
-                // Makes sure a "processed" subfolder exists beside the chosen folder's
-                // hand-history files.
-                if (!Directory.Exists(dir + "\\processed"))
-                    Directory.CreateDirectory(dir + "\\processed");
+                    // Makes sure a "processed" subfolder exists beside the chosen folder's
+                    // hand-history files.
+                    if (!Directory.Exists(dir + "\\processed"))
+                        Directory.CreateDirectory(dir + "\\processed");
+                }
             }
         }
 

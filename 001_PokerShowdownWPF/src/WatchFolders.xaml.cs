@@ -146,12 +146,14 @@ namespace PokerShowdown_WPF
             {
                 // With no cell selected this index throws, and the catch below reports it.
                 DataGridCellInfo dataGridCell = showdownDataGrid.SelectedCells[0];
-                // Any row whose item is not a WatchFolder, such as a blank new-item row, adds an
-                // empty WatchFolder instead of offering deletion.
+                // Any row whose item is not a WatchFolder, such as a blank new-item row, asks for a
+                // folder to add instead of offering deletion; a cancelled dialog adds nothing.
                 WatchFolder item = dataGridCell.Item as WatchFolder;
                 if (null == item)
                 {
-                    this.vm.WatchFolders.Add(new WatchFolder());
+                    WatchFolder folder = new WatchFolder();
+                    if (folder.Info != null)
+                        this.vm.WatchFolders.Add(folder);
                 }
                 else if (MessageBox.Show("Delete this path?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Exclamation)
                     == MessageBoxResult.Yes)
