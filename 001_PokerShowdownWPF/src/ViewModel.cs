@@ -374,7 +374,7 @@ namespace PokerShowdown_WPF
         {
             var most_common_name = _model.getShowdownList()
                 .GroupBy(n => n.PlayerName)
-                .Select(group => new i<string,int>(group.Key, group.Count()))
+                .Select(group => new MetricCount<string,int>(group.Key, group.Count()))
                 .OrderByDescending(x => x.Count)
                 .Select(n => n.Metric)
                 .FirstOrDefault();

@@ -3,9 +3,9 @@ namespace PokerShowdown_WPF
     /// <summary>
     /// A value and how often it occurs, as ViewModel.DetermineMyPlayerName ranks player names.
     /// </summary>
-    public class i<TMetric, TCount>
+    public class MetricCount<TMetric, TCount>
     {
-        public i(TMetric metric, TCount count)
+        public MetricCount(TMetric metric, TCount count)
         {
             Metric = metric;
             Count = count;
