@@ -28,12 +28,12 @@ namespace PokerShowdown_BusinessLogic
         protected Regex RegExPlayerCollects = new Regex("^(.*?) collected \\$?([0-9\\.]*).*$", RegexOptions.IgnoreCase);
         protected string debug_timestamp = "2015/10/3 20:3:43";
 
-        protected int j = 0;
+        protected int pass = 0;
         /// <summary>
         /// True on the second pass of a hand, when the model takes chips off and rates bets. The
         /// first pass only collects seats, cards, board and pot.
         /// </summary>
-        protected bool ParseMajor { get { return j == 1; } }
+        protected bool ParseMajor { get { return pass == 1; } }
         protected int dummy_var = 0;
         protected bool append_summary = false;
         protected abstract void ProcessPlayerActions(Game current_game, MatchCollection Matches_RegExPlayerActions);
@@ -196,7 +196,7 @@ namespace PokerShowdown_BusinessLogic
                 }
                 // Timestamp and game id are set only on pass 0. On pass 1 the header just confirms
                 // that both blind amounts are non-zero.
-                if (j == 0)
+                if (pass == 0)
                 {
                     if (timestamp_start.Contains("(ET)"))
                     {
@@ -277,7 +277,7 @@ namespace PokerShowdown_BusinessLogic
 
             // On pass 1, the bad-beat state is updated before each new street is applied, so it is
             // evaluated against the previous street's board.
-            if (j == 1)
+            if (pass == 1)
             {
                 _model.EvaluateBadBeat(current_game);
             }
@@ -295,7 +295,7 @@ namespace PokerShowdown_BusinessLogic
                     // The flop gets two evaluations: one before the round and player count change
                     // (flag true), and one after (flag false). The turn and river get only the
                     // later one.
-                    if (j == 1)
+                    if (pass == 1)
                     {
                         _model.EvaluateRIBH(current_game, true);
                     }
@@ -303,7 +303,7 @@ namespace PokerShowdown_BusinessLogic
                     // The number of players seeing the flop is captured when the flop line is
                     // read, before any flop actions are processed.
                     current_game.number_at_flop = _model.CountPlayersInHand(current_game);
-                    if (j == 1)
+                    if (pass == 1)
                     {
                         _model.EvaluateRIBH(current_game, false);
                     }
@@ -311,7 +311,7 @@ namespace PokerShowdown_BusinessLogic
                 else if (groups[1].Value.Contains("TURN"))
                 {
                     current_game.round = GameRound.Turn;
-                    if (j == 1)
+                    if (pass == 1)
                     {
                         _model.EvaluateRIBH(current_game, false);
                     }
@@ -319,7 +319,7 @@ namespace PokerShowdown_BusinessLogic
                 else if (groups[1].Value.Contains("RIVER"))
                 {
                     current_game.round = GameRound.River;
-                    if (j == 1)
+                    if (pass == 1)
                     {
                         _model.EvaluateRIBH(current_game, false);
                     }
@@ -535,18 +535,18 @@ namespace PokerShowdown_BusinessLogic
 
                 try
                 {
-                    // Every hand is parsed twice. Pass 0 (j == 0) collects seats, cards, board and
+                    // Every hand is parsed twice. Pass 0 (pass == 0) collects seats, cards, board and
                     // pot so the model can decide whether the hand is a processable showdown and
-                    // compute odds. Pass 1 (j == 1) replays the same lines in order, so the
+                    // compute odds. Pass 1 (pass == 1) replays the same lines in order, so the
                     // round-by-round evaluations see the state as it stood at each street. The
-                    // field j is shared with ProcessTimestampStart and ProcessBoard, which branch
+                    // field pass is shared with ProcessTimestampStart and ProcessBoard, which branch
                     // on it.
-                    for (j = 0; j < 2; j++)
+                    for (pass = 0; pass < 2; pass++)
                     {
                         foreach (string this_line in lines)
                         {
                             string line = this_line.TrimEnd(Environment.NewLine.ToCharArray());
-                            if (j == 1 && !String.IsNullOrEmpty(line))
+                            if (pass == 1 && !String.IsNullOrEmpty(line))
                             {
                                 current_game.hand_history.AppendLine(line);
                             }
@@ -575,7 +575,7 @@ namespace PokerShowdown_BusinessLogic
                             // On pass 1, lines are only dispatched when the hand is a processable
                             // showdown. The header and end-timestamp lines are the exception and
                             // are always dispatched. Pass 0 dispatches every line.
-                            if (current_game.processable_showdown || j == 0 || Matches_RegExHeader.Count > 0 || Matches_RegExGameTimestampEnd.Count > 0)
+                            if (current_game.processable_showdown || pass == 0 || Matches_RegExHeader.Count > 0 || Matches_RegExGameTimestampEnd.Count > 0)
                             {
                                 Matches_RegExGameID = RegExGameID.Matches(line);
                                 Matches_RegExPlayerSeats = RegExPlayerSeats.Matches(line);
@@ -637,7 +637,7 @@ namespace PokerShowdown_BusinessLogic
                             }
                         }
 
-                        if (j == 0)
+                        if (pass == 0)
                         {
                             if (current_game.game_id == 182228369663)
                             {
@@ -782,12 +782,12 @@ namespace PokerShowdown_BusinessLogic
 
                 try
                 {
-                    for (j = 0; j < 2; j++)
+                    for (pass = 0; pass < 2; pass++)
                     {
                         foreach (string this_line in lines)
                         {
                             string line = this_line.TrimEnd(Environment.NewLine.ToCharArray());
-                            if (j == 1 && !String.IsNullOrEmpty(line))
+                            if (pass == 1 && !String.IsNullOrEmpty(line))
                             {
                                 current_game.hand_history.AppendLine(line);
                             }
@@ -813,7 +813,7 @@ namespace PokerShowdown_BusinessLogic
                             }
                             Matches_RegExGameTimestampEnd = RegExGameTimestampEnd.Matches(line);
 
-                            if (current_game.processable_showdown || j == 0 || Matches_RegExHeader.Count > 0 || Matches_RegExGameTimestampEnd.Count > 0)
+                            if (current_game.processable_showdown || pass == 0 || Matches_RegExHeader.Count > 0 || Matches_RegExGameTimestampEnd.Count > 0)
                             {
                                 Matches_RegExGameID = RegExGameID.Matches(line);
                                 Matches_RegExPlayerSeats = RegExPlayerSeats.Matches(line);
@@ -872,7 +872,7 @@ namespace PokerShowdown_BusinessLogic
                             }
                         }
 
-                        if (j == 0)
+                        if (pass == 0)
                         {
                             if (current_game.game_id == 173975465432)
                             {
