@@ -239,7 +239,7 @@ namespace PokerShowdown_BusinessLogic
         protected virtual void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
         }
-        protected virtual void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        protected virtual void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampEnd, ProcessingResults results)
         {
         }
         protected virtual void ProcessPlayerSeats(Game current_game, MatchCollection Matches_RegExPlayerSeats)

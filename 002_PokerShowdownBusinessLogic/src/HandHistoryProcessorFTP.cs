@@ -56,7 +56,7 @@ namespace PokerShowdown_BusinessLogic
         /// Left empty because the FTP header carries the game number and blinds instead of a
         /// separate Game ID line.
         /// </summary>
-        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
 
         }

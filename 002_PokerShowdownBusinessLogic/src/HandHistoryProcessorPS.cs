@@ -44,10 +44,10 @@ namespace PokerShowdown_BusinessLogic
         }
 
 
-        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameTimestampStart)
+        protected override void ProcessGameID(Game current_game, MatchCollection Matches_RegExGameID)
         {
         }
-        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampStart, ProcessingResults results)
+        protected override void ProcessTimestampEnd(Game current_game, MatchCollection Matches_RegExGameTimestampEnd, ProcessingResults results)
         {
         }
         /// <summary>
