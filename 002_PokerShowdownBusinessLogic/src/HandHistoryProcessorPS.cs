@@ -13,15 +13,15 @@ namespace PokerShowdown_BusinessLogic
 
             // Header patterns are added in order; this one takes the site name, hand number, the
             // two stake amounts with an optional dollar sign and " USD", and the text after " - ".
-            Regex f = new Regex(@"^.*?(PokerStars) (?:Game|Stage|Hand) #([0-9]*):?.*?\(\$?([0-9\.]+)/\$?([0-9\.]+)(?: USD)?\)?.*? - (.*)$", RegexOptions.IgnoreCase);
-            RegExHeaders.Add(f);
+            Regex reg = new Regex(@"^.*?(PokerStars) (?:Game|Stage|Hand) #([0-9]*):?.*?\(\$?([0-9\.]+)/\$?([0-9\.]+)(?: USD)?\)?.*? - (.*)$", RegexOptions.IgnoreCase);
+            RegExHeaders.Add(reg);
 
             // This header form has no stake pair: one dollar amount sits just before " - ".
-            f = new Regex(@"^.*?(Stage) #([0-9]*):?(.*?)\$([0-9\.]+) - (.*)$", RegexOptions.IgnoreCase);
-            RegExHeaders.Add(f);
+            reg = new Regex(@"^.*?(Stage) #([0-9]*):?(.*?)\$([0-9\.]+) - (.*)$", RegexOptions.IgnoreCase);
+            RegExHeaders.Add(reg);
 
-            f = new Regex(@"^.*?(Full Tilt) (?:Game|Stage|Hand) #([0-9]*):?.*?\(\$?([0-9\.]+)/\$?([0-9\.]+)(?: USD)?\)?.*? - (.*)$", RegexOptions.IgnoreCase);
-            RegExHeaders.Add(f);
+            reg = new Regex(@"^.*?(Full Tilt) (?:Game|Stage|Hand) #([0-9]*):?.*?\(\$?([0-9\.]+)/\$?([0-9\.]+)(?: USD)?\)?.*? - (.*)$", RegexOptions.IgnoreCase);
+            RegExHeaders.Add(reg);
 
             RegExGameTimestampEnd = new Regex(@"^Game ended at: (.*)$", RegexOptions.IgnoreCase);
             RegExButtonPosition = new Regex(@"^.*Seat #([0-9]+) is the button$", RegexOptions.IgnoreCase);
