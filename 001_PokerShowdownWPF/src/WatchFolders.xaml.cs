@@ -145,7 +145,7 @@ namespace PokerShowdown_WPF
             try
             {
                 // With no cell selected this index throws, and the catch below reports it.
-                DataGridCellInfo dataGridCell = showdownDataGrid.SelectedCells[0];
+                DataGridCellInfo dataGridCell = watchFolderDataGrid.SelectedCells[0];
                 // Any row whose item is not a WatchFolder, such as a blank new-item row, asks for a
                 // folder to add instead of offering deletion; a cancelled dialog adds nothing.
                 WatchFolder item = dataGridCell.Item as WatchFolder;
