@@ -694,7 +694,7 @@ namespace PokerShowdown_BusinessLogic
             showdown.Nas = (Int16)game.number_at_showdown;
             if (player.rounds.Count > 0)
             {
-                showdown.ExWp = player.rounds[0]._expected_win_percentage;
+                showdown.ExWp = player.rounds[(int)GameRound.Preflop]._expected_win_percentage;
             }
 
             showdown.Bb = (Int16)player.bad_beat_flag;
@@ -976,7 +976,7 @@ namespace PokerShowdown_BusinessLogic
                 {
                     // LF4 is recorded for display only. Its weight is 0, so it never changes LF.
                     LF4 = (float)cs.NRIBHA / cs.NRIBHB;
-                    LF += LF4 * 0;
+                    LF += LF4 * LF4_WEIGHT;
                     LF_w += LF4_WEIGHT;
                 }
                 cs.LF4 = LF4;
@@ -1887,51 +1887,51 @@ namespace PokerShowdown_BusinessLogic
                     // previous one, so hand_rank ends as the strongest category found.
                     if (isPocketPair(player.hole_cards))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 1;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.PocketPair;
                     }
                     if (isBigPocketPair(player.hole_cards))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 2;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.BigPocketPair;
                     }
                     if (isPair(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 3;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.Pair;
                     }
                     if (isTopPair(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 4;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.TopPair;
                     }
                     if (isOverPair(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 5;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.OverPair;
                     }
                     if (isTwoPair(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 6;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.TwoPair;
                     }
                     if (isSet(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 7;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.Set;
                     }
                     if (isStraight(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 8;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.Straight;
                     }
                     if (isFlush(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 9;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.Flush;
                     }
                     if (isFullHouse(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 10;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.FullHouse;
                     }
                     if (isFourOfAKind(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 11;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.FourOfAKind;
                     }
                     if (isStraightFlush(player.hole_cards, board))
                     {
-                        player.rounds[(int)current_game.round].hand_rank = 12;
+                        player.rounds[(int)current_game.round].hand_rank = (int)HandRanks.StraightFlush;
                     }
 
                     // A reversed hand is counted once per player. It needs a made hand at or above
@@ -1939,7 +1939,7 @@ namespace PokerShowdown_BusinessLogic
                     // turn, 7 on the river), less than 50% equity, a lost game and no all-ins.
                     // Every player above 50% then gets a ribha.
                     if ((current_game.round == GameRound.Preflop) &&
-                        (player.rounds[(int)current_game.round].hand_rank == 2) &&
+                        (player.rounds[(int)current_game.round].hand_rank == (int)HandRanks.BigPocketPair) &&
                         (player.rounds[(int)current_game.round]._expected_equity < 50) &&
                         (player.ribhb == 0) &&
                         (player.won_game == 0) &&
@@ -1958,7 +1958,7 @@ namespace PokerShowdown_BusinessLogic
                     }
                     if (current_game.round == GameRound.Flop)
                     {
-                        if ((player.rounds[(int)current_game.round].hand_rank >= 4) &&
+                        if ((player.rounds[(int)current_game.round].hand_rank >= (int)HandRanks.TopPair) &&
                             (player.rounds[(int)current_game.round]._expected_equity < 50) &&
                             (player.ribhb == 0) &&
                             (player.won_game == 0) &&
@@ -1978,7 +1978,7 @@ namespace PokerShowdown_BusinessLogic
                     }
                     else if (current_game.round == GameRound.Turn)
                     {
-                        if ((player.rounds[(int)current_game.round].hand_rank >= 6) &&
+                        if ((player.rounds[(int)current_game.round].hand_rank >= (int)HandRanks.TwoPair) &&
                             (player.rounds[(int)current_game.round]._expected_equity < 50) &&
                             (player.ribhb == 0) &&
                             (player.won_game == 0) &&
@@ -1997,7 +1997,7 @@ namespace PokerShowdown_BusinessLogic
                         }
                     }
                     else if ((current_game.round == GameRound.River) &&
-                        (player.rounds[(int)current_game.round].hand_rank >= 7) &&
+                        (player.rounds[(int)current_game.round].hand_rank >= (int)HandRanks.Set) &&
                         (player.rounds[(int)current_game.round]._expected_equity < 50) &&
                         (player.ribhb == 0) &&
                         (player.won_game == 0) &&
