@@ -211,7 +211,7 @@ namespace PokerShowdown_BusinessLogic
                         // The bet is the "to" total minus what was already owed and what the player
                         // already bet or called this round. So with 4 to call and "to 20", the bet
                         // is 16, or 14 after an earlier bet of 2.
-                        float call_amount = (float)current_player.bet_to_be_called;
+                        float call_amount = current_player.bet_to_be_called;
                         float bet_amt = amount - call_amount - current_player.amt_in_round;
 
                         // Preflop, the "to" total also includes the blind this player already
@@ -222,7 +222,7 @@ namespace PokerShowdown_BusinessLogic
                             bet_amt -= current_player.amt_blind;
                         }
 
-                        _model.ProcessCall(current_game, (float)call_amount, current_player);
+                        _model.ProcessCall(current_game, call_amount, current_player);
                         _model.ProcessBet(current_game, bet_amt, current_player);
                         current_player.amt_in_round += call_amount + bet_amt;
 
@@ -231,7 +231,7 @@ namespace PokerShowdown_BusinessLogic
                             break;
                         }
 
-                        _model.EvaluateRaise(current_game, (float)call_amount, bet_amt, current_player);
+                        _model.EvaluateRaise(current_game, call_amount, bet_amt, current_player);
 
                         break;
 
@@ -303,15 +303,15 @@ namespace PokerShowdown_BusinessLogic
                         }
                         else
                         {
-                            call_amount = (float)current_player.bet_to_be_called;
-                            bet_amt = amount - (float)current_player.bet_to_be_called;
+                            call_amount = current_player.bet_to_be_called;
+                            bet_amt = amount - current_player.bet_to_be_called;
 
-                            _model.ProcessCall(current_game, (float)call_amount, current_player);
+                            _model.ProcessCall(current_game, call_amount, current_player);
                             _model.ProcessBet(current_game, bet_amt, current_player);
 
                             if (current_player.processable && amount != 0)
                             {
-                                _model.EvaluateRaise(current_game, (float)call_amount, bet_amt, current_player);
+                                _model.EvaluateRaise(current_game, call_amount, bet_amt, current_player);
                             }
                         }
 

@@ -370,7 +370,7 @@ namespace PokerShowdown_BusinessLogic
                 results_current_directory.cache_hits = cache_hits;
                 results_current_directory.cache_misses = cache_misses;
                 // With no lookups the hit percentage is 0/0, which gives NaN.
-                results_current_directory.cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + (float)cache_misses);
+                results_current_directory.cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + cache_misses);
             }
             catch (AggregateException ex)
             {
@@ -449,7 +449,7 @@ namespace PokerShowdown_BusinessLogic
                 total_results.games_per_second = total_results.total_number_games / (float)ts.TotalSeconds;
                 total_results.cache_hits = cache_hits;
                 total_results.cache_misses = cache_misses;
-                total_results.cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + (float)cache_misses);
+                total_results.cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + cache_misses);
             }
             catch (Exception e)
             {
@@ -799,7 +799,7 @@ namespace PokerShowdown_BusinessLogic
                 foreach (Showdowns current_showdown in pair.Value)
                 {
                     // Only showdowns marked exclude = 1 are skipped. Both 0 and null are counted.
-                    Int32? exclude = (Int32?)current_showdown.exclude;
+                    Int32? exclude = current_showdown.exclude;
 
                     if (exclude != 1)
                     {
@@ -901,23 +901,23 @@ namespace PokerShowdown_BusinessLogic
 
                 if (cs.NBB_O != 0)
                 {
-                    cs.BBP = cs.NBB.Value * 100f / (float?)cs.NBB_O;
+                    cs.BBP = cs.NBB.Value * 100f / cs.NBB_O;
                 }
                 if (cs.NSO_O != 0)
                 {
-                    cs.SOP = cs.NSO.Value * 100f / (float?)cs.NSO_O;
+                    cs.SOP = cs.NSO.Value * 100f / cs.NSO_O;
                 }
                 if (cs.NBB != 0)
                 {
-                    cs.abb_cw = cs.abb_cw / (float?)cs.NBB;
-                    cs.abb_ow = cs.abb_ow / (float?)cs.NBB;
-                    cs.ABB_F = cs.ABB_F / (float?)cs.NBB;
+                    cs.abb_cw = cs.abb_cw / cs.NBB;
+                    cs.abb_ow = cs.abb_ow / cs.NBB;
+                    cs.ABB_F = cs.ABB_F / cs.NBB;
                 }
                 if (cs.NSO != 0)
                 {
-                    cs.aso_cw = cs.aso_cw / (float?)cs.NSO;
-                    cs.aso_ow = cs.aso_ow / (float?)cs.NSO;
-                    cs.ASO_F = cs.ASO_F / (float?)cs.NSO;
+                    cs.aso_cw = cs.aso_cw / cs.NSO;
+                    cs.aso_ow = cs.aso_ow / cs.NSO;
+                    cs.ASO_F = cs.ASO_F / cs.NSO;
                 }
 
                 float? LF1 = 1;
@@ -2112,11 +2112,11 @@ namespace PokerShowdown_BusinessLogic
             
             if (total_cumulative_stats.NBB_O != 0)
             {
-                total_cumulative_stats.BBP = total_cumulative_stats.NBB.Value * 100f / (float?)(total_cumulative_stats.NBB_O);
+                total_cumulative_stats.BBP = total_cumulative_stats.NBB.Value * 100f / total_cumulative_stats.NBB_O;
             }
             if (total_cumulative_stats.NSO_O != 0)
             {
-                total_cumulative_stats.SOP = total_cumulative_stats.NSO.Value * 100f / (float?)(total_cumulative_stats.NSO_O);
+                total_cumulative_stats.SOP = total_cumulative_stats.NSO.Value * 100f / total_cumulative_stats.NSO_O;
             }
 
             if (total_stats != 0)
@@ -2138,15 +2138,15 @@ namespace PokerShowdown_BusinessLogic
 
             if (total_cumulative_stats.NBB != 0)
             {
-                total_cumulative_stats.abb_cw = total_cumulative_stats.abb_cw / (float?)(total_cumulative_stats.NBB);
-                total_cumulative_stats.abb_ow = total_cumulative_stats.abb_ow / (float?)(total_cumulative_stats.NBB);
-                total_cumulative_stats.ABB_F = total_cumulative_stats.ABB_F / (float?)(total_cumulative_stats.NBB);
+                total_cumulative_stats.abb_cw = total_cumulative_stats.abb_cw / total_cumulative_stats.NBB;
+                total_cumulative_stats.abb_ow = total_cumulative_stats.abb_ow / total_cumulative_stats.NBB;
+                total_cumulative_stats.ABB_F = total_cumulative_stats.ABB_F / total_cumulative_stats.NBB;
             }
             if (total_cumulative_stats.NSO != 0)
             {
-                total_cumulative_stats.aso_cw = total_cumulative_stats.aso_cw / (float?)(total_cumulative_stats.NSO);
-                total_cumulative_stats.aso_ow = total_cumulative_stats.aso_ow / (float?)(total_cumulative_stats.NSO);
-                total_cumulative_stats.ASO_F = total_cumulative_stats.ASO_F / (float?)(total_cumulative_stats.NSO);
+                total_cumulative_stats.aso_cw = total_cumulative_stats.aso_cw / total_cumulative_stats.NSO;
+                total_cumulative_stats.aso_ow = total_cumulative_stats.aso_ow / total_cumulative_stats.NSO;
+                total_cumulative_stats.ASO_F = total_cumulative_stats.ASO_F / total_cumulative_stats.NSO;
             }
 
             if (total_stats != 0)

@@ -74,7 +74,7 @@ namespace PokerShowdown_BusinessLogic
             duplicate_games += rhs.duplicate_games;
             cache_hits += rhs.cache_hits;
             cache_misses += rhs.cache_misses;
-            cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + (float)cache_misses);
+            cache_hit_percentage = (float)cache_hits * 100 / ((float)cache_hits + cache_misses);
             number_games_processed += rhs.number_games_processed;
             total_number_games += rhs.total_number_games;
             games_per_second = total_number_games / (float)processing_time.TotalSeconds;
